@@ -102,4 +102,11 @@ namespace MonS3API {
 			return retval;
 		}
 	}
+	
+	/// <summary>
+	/// Oprávnění uživatele k agendě, ročníku nebo tabulce.
+	/// </summary>
+	public enum MonS3APIRight {
+		Denied, Allowed
+	}
 }

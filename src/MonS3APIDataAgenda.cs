@@ -69,4 +69,56 @@ namespace MonS3API {
 			return retval;
 		}
 	}
+	
+	/// <summary>
+	/// Informace o ročníku agendy.
+	/// </summary>
+	public class MonS3APIYear {
+		/// <summary>
+		/// Pořadí ročníku.
+		/// </summary>
+		public readonly int Order;
+		
+		/// <summary>
+		/// Začátek ročníku.
+		/// </summary>
+		public readonly System.DateTime DateFrom;
+		
+		/// <summary>
+		/// Konec ročníku.
+		/// </summary>
+		public readonly System.DateTime DateTill;
+		
+		/// <summary>
+		/// Oprávnění uživatele.
+		/// </summary>
+		public readonly MonS3APIRight Right;
+		
+		/// <summary>
+		/// Název ročníku.
+		/// </summary>
+		public readonly string Name;
+		
+		/// <summary>
+		/// Konstruktor.
+		/// </summary>
+		/// <param name="order">Pořadí ročníku.</param>
+		/// <param name="dateFrom">Začátek ročníku.</param>
+		/// <param name="dateTill">Konec ročníku.</param>
+		/// <param name="right">Oprávnění uživatele.</param>
+		/// <param name="name">Název ročníku.</param>
+		public MonS3APIYear( int order, System.DateTime dateFrom, System.DateTime dateTill, MonS3APIRight right, string name ) {
+			Order = order;
+			DateFrom = dateFrom;
+			DateTill = dateTill;
+			Right = right;
+			Name = name;
+		}
+	}
+	
+	/// <summary>
+	/// Collection pro třídu MonS3APIYear.
+	/// </summary>
+	public class MonS3APIYearList : System.Collections.Generic.List<MonS3APIYear> {
+	}
 }

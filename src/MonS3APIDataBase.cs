@@ -461,4 +461,94 @@ namespace MonS3API {
 			return new MonS3APIAgenda( visibleName, name, ic, right, ext, isDemo, poznamka );
 		}
 	}
+	
+	/// <summary>
+	/// Datový typ sloupce tabulky.
+	/// </summary>
+	public enum MonS3APIColumnDataType {
+		String, Int, Int64, Decimal, Bool, Date, Time, DateTime, Data
+	}
+	
+	/// <summary>
+	/// Informace o tabulce.
+	/// </summary>
+	public class MonS3APITable {
+		/// <summary>
+		/// Název tabulky.
+		/// </summary>
+		public readonly string Name;
+		
+		/// <summary>
+		/// Oprávnění ke čtení.
+		/// </summary>
+		public readonly MonS3APIRight RightR;
+		
+		/// <summary>
+		/// Oprávnění k zápisu.
+		/// </summary>
+		public readonly MonS3APIRight RightW;
+		
+		/// <summary>
+		/// Oprávnění k mazání.
+		/// </summary>
+		public readonly MonS3APIRight RightD;
+		
+		/// <summary>
+		/// Konstruktor.
+		/// </summary>
+		/// <param name="name">Název tabulky.</param>
+		/// <param name="rightR">Oprávnění ke čtení.</param>
+		/// <param name="rightW">Oprávnění k zápisu.</param>
+		/// <param name="rightD">Oprávnění k mazání.</param>
+		public MonS3APITable( string name, MonS3APIRight rightR, MonS3APIRight rightW, MonS3APIRight rightD ) {
+			Name = name;
+			RightR = rightR;
+			RightW = rightW;
+			RightD = rightD;
+		}
+	}
+	
+	/// <summary>
+	/// Collection pro třídu MonS3APITable.
+	/// </summary>
+	public class MonS3APITableList : System.Collections.Generic.List<MonS3APITable> {
+	}
+	
+	/// <summary>
+	/// Informace o sloupci tabulky.
+	/// </summary>
+	public class MonS3APITableColumn {
+		/// <summary>
+		/// Název sloupce.
+		/// </summary>
+		public readonly string Name;
+		
+		/// <summary>
+		/// Datový typ sloupce.
+		/// </summary>
+		public readonly MonS3APIColumnDataType DataType;
+		
+		/// <summary>
+		/// Velikost dat sloupce (u textu jeho délka, jinak 0).
+		/// </summary>
+		public readonly int SimpleDataSize;
+		
+		/// <summary>
+		/// Konstruktor.
+		/// </summary>
+		/// <param name="name">Název sloupce.</param>
+		/// <param name="dataType">Datový typ sloupce.</param>
+		/// <param name="simpleDataSize">Velikost dat sloupce.</param>
+		public MonS3APITableColumn( string name, MonS3APIColumnDataType dataType, int simpleDataSize ) {
+			Name = name;
+			DataType = dataType;
+			SimpleDataSize = simpleDataSize;
+		}
+	}
+	
+	/// <summary>
+	/// Collection pro třídu MonS3APITableColumn.
+	/// </summary>
+	public class MonS3APITableColumnList : System.Collections.Generic.List<MonS3APITableColumn> {
+	}
 }

@@ -4,6 +4,10 @@ namespace MonS3API
 {
 	public partial class MonS3APIDataProgram : MonS3APIDataBase
 	{
+		public MonS3APIDataProgram(MonS3APIDataMain parent, byte[] objectGUID) : base(parent, objectGUID)
+		{
+		}
+
 		// **** Login ****
 		public MonS3APILoginInformation GetLoginInformation() 
 		{
@@ -111,5 +115,54 @@ namespace MonS3API
 			return _ParseAgendaInfo(parser);
 		}
 
+	}
+
+	/// <summary>
+	/// Whether a user is logged in to the session.
+	/// </summary>
+	public enum MonS3APILoginInformation
+	{
+		NotLogged,
+		Logged
+	}
+
+	/// <summary>
+	/// The logged-in user, as GetUserInfo reads it.
+	/// </summary>
+	public class MonS3APIUserInfo
+	{
+		public readonly string UserCode;
+		public readonly int UserIdKey;
+		public readonly string UserName;
+		public readonly string FullName;
+		public readonly string TypUzivatele;
+
+		public MonS3APIUserInfo(string userCode, int userIdKey, string userName, string fullName, string typUzivatele)
+		{
+			UserCode = userCode;
+			UserIdKey = userIdKey;
+			UserName = userName;
+			FullName = fullName;
+			TypUzivatele = typUzivatele;
+		}
+	}
+
+	/// <summary>
+	/// One right of the logged-in user: the list type it applies to and the right's name.
+	/// </summary>
+	public class MonS3APIUserRight
+	{
+		public readonly string TypSeznamu;
+		public readonly string Name;
+
+		public MonS3APIUserRight(string typSeznamu, string name)
+		{
+			TypSeznamu = typSeznamu;
+			Name = name;
+		}
+	}
+
+	public class MonS3APIUserRightList : System.Collections.Generic.List<MonS3APIUserRight>
+	{
 	}
 }

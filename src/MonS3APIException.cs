@@ -119,4 +119,14 @@ namespace MonS3API {
 			}
 		}
 	}
+
+	/// <summary>
+	/// Error codes of the native answers; 0 is no error, so the codes start at 1.
+	/// </summary>
+	public enum MonS3APIExceptionType {
+		Unknown = 1, UnknownFunction, UnknownDBError, FileNotFound, AppName, LoadDll, DLLNotLoaded,
+		DataPath, NotConnected, AlreadyConnected, OldClient, OldAPI, DBNewer, DBElder, NotLogged, SHA256,
+		AlreadyLogged, AgendaNotSelect, NoTransaction, TransactionAlreadyExists, Timeout, TableNotFound,
+		ColNotFound, NoRights, SelectWhat, DeleteAll, BFWriteLock
+	}
 }

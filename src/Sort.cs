@@ -20,4 +20,8 @@ namespace MonS3API {
 			this.Add(new MonS3APIDataSort(column, type));
 		}
 	}
+
+	public enum MonS3APIDataSortType {
+		Asc, Desc
+	}
 }

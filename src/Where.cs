@@ -144,4 +144,14 @@ namespace MonS3API {
 			return result.ToString();
 		}
 	}
+
+	public enum MonS3APIDataWhereType {
+		BracketStart, BracketEnd, OperatorAND, OperatorOR, Where
+	}
+
+	public enum MonS3APIDataWhereOperator {
+		Equals, NotEquals, LessThan, LessEq, GreaterThan, GreaterEq,
+		BeginsWith, NotBeginsWith, EndsWith, NotEndsWith, Contains, NotContains,
+		InValues, NotInValues, Between, NotBetween
+	}
 }
