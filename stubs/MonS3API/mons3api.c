@@ -4,7 +4,8 @@
      program.db      the agendas (agendy), the users (uzivatele) and their rights (prava)
      agenda.<ext>    an agenda's years (roky) and its tables
      dokumenty.<ext> an agenda's documents
-   State is kept per session handle (one a LoadDLL), and one mutex guards every Call. */
+   State is kept per session handle (one a LoadDLL), and one mutex guards every Call. It is linked
+   with -z nodelete, so a finalizer that calls it after FreeLibrary finds it still there. */
 #include <ctype.h>
 #include <limits.h>
 #include <pthread.h>
@@ -658,6 +659,8 @@ static void f_Connect(ctx *c) {
 		close_object(o);
 		fail(c, E_FILENOTFOUND, "%s", sqlite3_errstr(rc));
 	}
+	/* "name" is always a column, never a string, so that a missing column is an error. */
+	sqlite3_db_config(o->db, SQLITE_DBCONFIG_DQS_DML, 0, NULL);
 	apply_timeout(o);
 }
 
