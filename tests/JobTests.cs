@@ -68,6 +68,8 @@ namespace MonS3API.Tests {
 			Assert.True(program.Login(program.TranslatePassword("heslo")));
 			Throws(ExType.AlreadyLogged, () => program.Login(program.TranslatePassword("heslo")));
 			Assert.Equal(MonS3APILoginInformation.Logged, program.GetLoginInformation());
+			using (Session other = new Session())
+				Assert.Equal(MonS3APILoginInformation.NotLogged, other.Main.GetProgramInstance().GetLoginInformation());
 			MonS3APIUserInfo user = program.GetUserInfo();
 			Assert.Equal(("ADM", 1, "admin", "Jan Novák"), (user.UserCode, user.UserIdKey, user.UserName, user.FullName));
 			Assert.Equal(new[] { "Adresar Čtení", "Adresar Zápis", "Dokumenty Čtení" }, program.GetUserRights().Select(r => r.TypSeznamu + " " + r.Name));
