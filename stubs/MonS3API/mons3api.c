@@ -791,28 +791,22 @@ static void f_GetRows(ctx *c) {
 	puts_(&c->sql, " LIMIT ? OFFSET ?");
 	prepare_bound(c, db);
 
-	buf cells = { 0 };
+	/* The column header goes only with rows: it is written first and cut off when none came. */
+	size_t at = w_array(&c->out), header = c->out.n;
 	int columns = sqlite3_column_count(c->stmt);
-	int rc;
-	for (; (rc = sqlite3_step(c->stmt)) == SQLITE_ROW; rows++)
+	patch_count(&c->out, w_array(&c->out), columns);
+	for (int i = 0; i < columns; i++) {
+		char *name = keep(c, sqlite3_column_name(c->stmt, i), strlen(sqlite3_column_name(c->stmt, i)));
+		for (char *p = name; *p; p++)
+			*p = tolower((unsigned char)*p);
+		w_str(&c->out, name);
+	}
+	for (; step(c); rows++)
 		for (int i = 0; i < columns; i++)
-			put_cell(&cells, c->stmt, i);
-	if (rc != SQLITE_DONE) {
-		free(cells.p);
-		db_fail(c, db);
-	}
-	patch_count(&c->out, w_array(&c->out), rows);
-	if (rows) {
-		patch_count(&c->out, w_array(&c->out), columns);
-		for (int i = 0; i < columns; i++) {
-			char *name = keep(c, sqlite3_column_name(c->stmt, i), strlen(sqlite3_column_name(c->stmt, i)));
-			for (char *p = name; *p; p++)
-				*p = tolower((unsigned char)*p);
-			w_str(&c->out, name);
-		}
-		put(&c->out, cells.p, cells.n);
-	}
-	free(cells.p);
+			put_cell(&c->out, c->stmt, i);
+	patch_count(&c->out, at, rows);
+	if (!rows)
+		c->out.n = header;
 }
 
 static void f_AddRow(ctx *c) {
